@@ -1,0 +1,201 @@
+using System;
+using System.Text;
+
+using System.IO.Ports;
+
+using System.IO;
+using System.Windows.Forms;
+
+namespace BCReaderLib
+{
+    /// <summary>
+    /// Owns the single serial port and turns each chunk of received bytes into keystrokes sent to
+    /// the focused window.
+    /// </summary>
+    public class BCReaderService
+    {
+        #region Constructors
+        private BCReaderService()
+        {
+
+        }
+        #endregion
+
+        #region Members
+
+        #region Singleton implement
+        private static BCReaderService s_instance;
+
+        public static BCReaderService Instance
+        {
+            get
+            {
+                if (s_instance == null)
+                {
+                    s_instance = new BCReaderService();
+                }
+                return s_instance;
+            }
+        }
+        #endregion
+
+        private SerialPort _serialPort;
+
+        #endregion
+
+        #region Public Methods
+        public void Start()
+        {
+            try
+            {
+                LogManager.Instance.Info("BCReaderService.Stsart", "Begin Start");
+                string port = BCReaderConfigurationService.Instance.BCComPort;
+                LogManager.Instance.Info("BCReaderService.Stsart", string.Format("Openning com port:{0}", port));
+                // Port and baud rate are read from the config file at each start, so a ReStart
+                // picks up changed settings.
+                _serialPort = new SerialPort(
+                    BCReaderConfigurationService.Instance.BCComPort,
+                    BCReaderConfigurationService.Instance.BautRate, 
+                    Parity.None, 8, StopBits.One);
+                _serialPort.Handshake = Handshake.None;
+                // DataReceived fires on a thread-pool thread, not the UI thread.
+                _serialPort.DataReceived += new SerialDataReceivedEventHandler(sp_DataReceived);
+                _serialPort.ReadTimeout = 500;
+                _serialPort.WriteTimeout = 500;
+
+                _serialPort.Open();
+
+                LogManager.Instance.Info("BCReaderService.Stsart", "After Start");
+            }
+            catch (Exception ex)
+            {
+                LogManager.Instance.Error("BCReaderService.Start", "Unknow exception occured, see detail", ex);
+                // Any failure, including a busy or missing port, surfaces as BCReaderException
+                // with the original as inner exception.
+                throw new BCReaderException("启动服务失败", ex);
+            }
+        }
+
+        public void Stop()
+        {
+            LogManager.Instance.Info("BCReaderService.Stsart", "Begin Stop");
+            try
+            {
+                if (_serialPort != null)
+                {
+                    try
+                    {
+                        // Removing a new delegate instance still detaches the handler, because
+                        // delegates compare equal by target and method.
+                        _serialPort.DataReceived -= new SerialDataReceivedEventHandler(sp_DataReceived);
+                        _serialPort.Close();
+                        _serialPort.Dispose();
+                        // Clearing the field makes IsOpen report false and lets Start create a
+                        // fresh port.
+                        _serialPort = null;
+                    }
+                    catch (Exception ex)
+                    {
+                        LogManager.Instance.Error("BCReaderService.Stop", "Unknow exception occured, see detail", ex);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                throw new BCReaderException("停止服务失败", ex);
+            }
+            LogManager.Instance.Info("BCReaderService.Stsart", "After Stop");
+        }
+
+        /// <summary>
+        /// Stop followed by Start, so new port, baud rate or encoding settings take effect.
+        /// </summary>
+        public void ReStart()
+        {
+            Stop();
+            Start();
+        }
+
+        public bool IsOpen
+        {
+            get
+            {
+                return (_serialPort != null) && (_serialPort.IsOpen);
+            }
+        }
+        #endregion
+
+        #region Private Delegates
+        private delegate void SetTextDeleg(string text);
+        #endregion
+
+        #region Private Methods
+        private void sp_DataReceived(object sender, SerialDataReceivedEventArgs e)
+        {
+            // Each event delivers whatever bytes have arrived so far, so one scan may be split
+            // over several events and typed in pieces.
+            LogManager.Instance.Info("BCReaderService.sp_DataReceived", string.Format("Read raw data length:{0}", _serialPort.BytesToRead));
+            string prefix = BCReaderConfigurationService.Instance.BCPrefix;
+            string suffix = BCReaderConfigurationService.Instance.BCSuffix;
+            
+            byte[] buffer = new byte[_serialPort.BytesToRead];
+            BinaryReader br = new BinaryReader(_serialPort.BaseStream);
+            buffer = br.ReadBytes(_serialPort.BytesToRead);
+            string s = System.Text.Encoding.UTF8.GetString(buffer);
+
+            // Overwrites the UTF-8 result with the configured encoding; the config value must be a
+            // name Encoding.GetEncoding accepts, or this throws.
+            s = Encoding.GetEncoding(BCReaderConfigurationService.Instance.BCEncoding).GetString(buffer);
+            
+            LogManager.Instance.Info("BCReaderService.sp_DataReceived", string.Format("Read data via utf8 encoding:{0}", s));
+            // Line breaks sent by the scanner are trimmed so only the configured suffix ends the
+            // input; e.g. prefix "" , scan "A+1\r\n", suffix "{ENTER}" gives "A{+}1{ENTER}".
+            string ret = string.Format("{0}{1}{2}", prefix, escapeSendKeys(s.Trim('\r', '\n')), suffix);
+            
+            LogManager.Instance.Info("BCReaderService.sp_DataReceived", string.Format("Read final data:{0}", ret));
+
+            try
+            {
+                // SendWait blocks until the target application has processed the keys; failures
+                // are logged and the scan is lost.
+                SendKeys.SendWait(ret);
+            }
+            catch (Exception ex)
+            {
+                LogManager.Instance.Error("BCReaderService.sp_DataReceived", "Unknow exception occured, see detail", ex);
+            }
+        }
+
+        /// <summary>
+        /// Wraps SendKeys special characters in braces so they are typed literally, e.g. "50%"
+        /// becomes "50{%}". Prefix and suffix are not escaped, so they may hold key codes.
+        /// </summary>
+        private static string escapeSendKeys(string text)
+        {
+            StringBuilder sb = new StringBuilder(text.Length);
+            foreach (char c in text)
+            {
+                switch (c)
+                {
+                    case '+':
+                    case '^':
+                    case '%':
+                    case '~':
+                    case '(':
+                    case ')':
+                    case '{':
+                    case '}':
+                    case '[':
+                    case ']':
+                        sb.Append('{').Append(c).Append('}');
+                        break;
+                    default:
+                        sb.Append(c);
+                        break;
+                }
+            }
+            return sb.ToString();
+        }
+        #endregion
+    }
+}
