@@ -67,7 +67,7 @@ namespace BCReaderLib
                 }
 
                 // Default used when no encoding entry exists.
-                return "UTF8";
+                return "UTF-8";
             }
             set
             {
