@@ -27,6 +27,7 @@ int EnumPorts(const char *pName, int level, unsigned char *pPorts, int cbBuf, in
     struct dirent **names = NULL;
     int count = scandir(".", &names, isCharDevice, alphasort);
     int needed = 0;
+    int fits;
     int i;
 
     (void)pName;
@@ -42,7 +43,8 @@ int EnumPorts(const char *pName, int level, unsigned char *pPorts, int cbBuf, in
     }
     *pcbNeeded = needed;
 
-    if (pPorts != NULL && cbBuf >= needed)
+    fits = pPorts != NULL && cbBuf >= needed;
+    if (fits)
     {
         PORT_INFO_1 *ports = (PORT_INFO_1 *)pPorts;
         char *text = (char *)(ports + count);
@@ -60,5 +62,5 @@ int EnumPorts(const char *pName, int level, unsigned char *pPorts, int cbBuf, in
         free(names[i]);
     }
     free(names);
-    return cbBuf >= needed && pPorts != NULL;
+    return fits;
 }
