@@ -41,6 +41,11 @@ namespace BCReaderLib
 
         private SerialPort _serialPort;
 
+        /// <summary>
+        /// Held while Stop closes the port and while sp_DataReceived reads from it.
+        /// </summary>
+        private readonly object _portLock = new object();
+
         #endregion
 
         #region Public Methods
@@ -49,6 +54,8 @@ namespace BCReaderLib
             try
             {
                 LogManager.Instance.Info("BCReaderService.Stsart", "Begin Start");
+                // A port that an earlier Start opened is closed first, so that it is not lost.
+                Stop();
                 string port = BCReaderConfigurationService.Instance.BCComPort;
                 LogManager.Instance.Info("BCReaderService.Stsart", string.Format("Openning com port:{0}", port));
                 // Port and baud rate are read from the config file at each start, so a ReStart
@@ -88,7 +95,10 @@ namespace BCReaderLib
                         // Removing a new delegate instance still detaches the handler, because
                         // delegates compare equal by target and method.
                         _serialPort.DataReceived -= new SerialDataReceivedEventHandler(sp_DataReceived);
-                        _serialPort.Close();
+                        lock (_portLock)
+                        {
+                            _serialPort.Close();
+                        }
                         _serialPort.Dispose();
                         // Clearing the field makes IsOpen report false and lets Start create a
                         // fresh port.
@@ -97,6 +107,7 @@ namespace BCReaderLib
                     catch (Exception ex)
                     {
                         LogManager.Instance.Error("BCReaderService.Stop", "Unknow exception occured, see detail", ex);
+                        throw;
                     }
                 }
             }
@@ -134,13 +145,26 @@ namespace BCReaderLib
         {
             // Each event delivers whatever bytes have arrived so far, so one scan may be split
             // over several events and typed in pieces.
-            LogManager.Instance.Info("BCReaderService.sp_DataReceived", string.Format("Read raw data length:{0}", _serialPort.BytesToRead));
-            string prefix = BCReaderConfigurationService.Instance.BCPrefix;
-            string suffix = BCReaderConfigurationService.Instance.BCSuffix;
+            // The port that raised the event is read, under _portLock, as a Stop or ReStart on
+            // another thread may clear the field or close that port meanwhile.
+            SerialPort serialPort = (SerialPort)sender;
+            string prefix;
+            string suffix;
+            byte[] buffer;
+            lock (_portLock)
+            {
+                if (!serialPort.IsOpen)
+                {
+                    return;
+                }
+                LogManager.Instance.Info("BCReaderService.sp_DataReceived", string.Format("Read raw data length:{0}", serialPort.BytesToRead));
+                prefix = BCReaderConfigurationService.Instance.BCPrefix;
+                suffix = BCReaderConfigurationService.Instance.BCSuffix;
             
-            byte[] buffer = new byte[_serialPort.BytesToRead];
-            BinaryReader br = new BinaryReader(_serialPort.BaseStream);
-            buffer = br.ReadBytes(_serialPort.BytesToRead);
+                buffer = new byte[serialPort.BytesToRead];
+                BinaryReader br = new BinaryReader(serialPort.BaseStream);
+                buffer = br.ReadBytes(serialPort.BytesToRead);
+            }
             string s = System.Text.Encoding.UTF8.GetString(buffer);
 
             // Overwrites the UTF-8 result with the configured encoding; the config value must be a
