@@ -26,13 +26,13 @@ namespace BCReaderLib
             IntPtr ptr = IntPtr.Zero;
             // First call passes a zero-size buffer only to learn the byte count needed in
             // pcbNeeded.
-            EnumPorts((string)null, 1, ptr, 0, out pcbNeeded, out pcReturned);
+            EnumPorts(null, 1, ptr, 0, out pcbNeeded, out pcReturned);
 
             // One spare byte beyond the reported size; the block must be released with FreeHGlobal
             // below.
-            ptr = Marshal.AllocHGlobal((int)pcbNeeded + 1);
+            ptr = Marshal.AllocHGlobal(pcbNeeded + 1);
 
-            EnumPorts((string)null, 1, ptr, (int)pcbNeeded, out pcbNeeded, out pcReturned);
+            EnumPorts(null, 1, ptr, pcbNeeded, out pcbNeeded, out pcReturned);
 
             // pcReturned counts every port on the machine, not just COM ports, so the array can
             // hold more entries than are kept.
