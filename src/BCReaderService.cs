@@ -161,15 +161,12 @@ namespace BCReaderLib
                 prefix = BCReaderConfigurationService.Instance.BCPrefix;
                 suffix = BCReaderConfigurationService.Instance.BCSuffix;
             
-                buffer = new byte[serialPort.BytesToRead];
                 BinaryReader br = new BinaryReader(serialPort.BaseStream);
                 buffer = br.ReadBytes(serialPort.BytesToRead);
             }
-            string s = System.Text.Encoding.UTF8.GetString(buffer);
 
-            // Overwrites the UTF-8 result with the configured encoding; the config value must be a
-            // name Encoding.GetEncoding accepts, or this throws.
-            s = Encoding.GetEncoding(BCReaderConfigurationService.Instance.BCEncoding).GetString(buffer);
+            // The config value must be a name Encoding.GetEncoding accepts, or this throws.
+            string s = Encoding.GetEncoding(BCReaderConfigurationService.Instance.BCEncoding).GetString(buffer);
             
             LogManager.Instance.Info("BCReaderService.sp_DataReceived", string.Format("Read data via utf8 encoding:{0}", s));
             // Line breaks sent by the scanner are trimmed so only the configured suffix ends the
